@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dorderia.Merger.Code.Common;
+using Dorderia.Merger.Code.Settings;
+
+namespace Dorderia.Merger.Code.Repository
+{
+    internal class RepositoryProvider : IRepositoryProvider
+    {
+        private readonly ISerializer serializer;
+        private readonly IProcessExecutor commands;
+        private readonly MergeConfig config;
+
+        public RepositoryProvider(ISerializer serializer, IProcessExecutor commands, MergeConfig config)
+        {
+            this.serializer = serializer;
+            this.commands = commands;
+            this.config = config;
+        }
+
+        /// <summary>
+        /// Without MergeFrom, the log stops at the branch copy; with it, merge history from that
+        /// revision to HEAD is included.
+        /// </summary>
+        public IList<SvnLogEntry> Collect(string url)
+        {
+            var sb = "--stop-on-copy";
+            if (!String.IsNullOrEmpty(this.config.MergeFrom))
+            {
+                sb = "--use-merge-history -r" + this.config.MergeFrom + ":HEAD";
+            }
+
+            var processResult = this.commands.Execute(string.Format("svn log \"{0}\" {1} --xml", url, sb), "");
+            var logPlanCollection = this.serializer.Deserialize<SvnLogEntities>(processResult.StandardOutput);
+
+            if (!String.IsNullOrEmpty(this.config.MergeFrom))
+            {
+                var from = Int32.Parse(this.config.MergeFrom);
+                // Merge history can yield revisions below the start, so those are filtered out.
+                return logPlanCollection.LogEntries.Where(x => Int32.Parse(x.Id) >= from).ToArray();
+            }
+
+            // Log entries come newest first; skipping the first and reversing gives oldest first
+            // without the newest entry.
+            return logPlanCollection.LogEntries.Any()
+                       ? logPlanCollection.LogEntries.Skip(1).Reverse().ToArray()
+                       : new SvnLogEntry[] {};
+        }
+    }
+}
