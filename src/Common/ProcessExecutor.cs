@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using ServiceStack;
 using ServiceStack.Text;
 
 namespace Dorderia.Merger.Code.Common
@@ -19,7 +20,7 @@ namespace Dorderia.Merger.Code.Common
             {
                 var result = new ProcessResult()
                 {
-                    StandardOutputLines = process.StandardOutput.ReadLines().ToArray(),
+                    StandardOutputLines = process.StandardOutput.BaseStream.ReadLines().ToArray(),
                     StandardError = process.StandardError.ReadToEnd()
                 };
                 // WaitForExit is called after the streams reach end-of-file, so ExitCode is
