@@ -41,10 +41,10 @@ namespace Dorderia.Merger.Code.Repository
                 return logPlanCollection.LogEntries.Where(x => Int32.Parse(x.Id) >= from).ToArray();
             }
 
-            // Log entries come newest first; skipping the first and reversing gives oldest first
-            // without the newest entry.
+            // Log entries come newest first; reversing and skipping the first gives oldest first
+            // without the oldest entry, the branch copy.
             return logPlanCollection.LogEntries.Any()
-                       ? logPlanCollection.LogEntries.Skip(1).Reverse().ToArray()
+                       ? logPlanCollection.LogEntries.AsEnumerable().Reverse().Skip(1).ToArray()
                        : new SvnLogEntry[] {};
         }
     }
