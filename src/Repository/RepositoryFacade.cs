@@ -43,8 +43,13 @@ namespace Dorderia.Merger.Code.Repository
             {
                 if (merged)
                 {
-                    // The mergeinfo block ends at the first line not starting with "   Merged ",
-                    // so later diff output is ignored.
+                    // Hunk lines such as "## -0,0 +0,1 ##" are passed over; the mergeinfo block
+                    // ends at the first other line not starting with "   Merged ".
+                    if (line.StartsWith("## "))
+                    {
+                        continue;
+                    }
+
                     if (!line.StartsWith("   Merged "))
                     {
                         break;
@@ -84,7 +89,7 @@ namespace Dorderia.Merger.Code.Repository
 
         public IList<string> GetMergedRevisions(string workingDirectory, string mergeUrl)
         {
-            var processResult = this.commands.Execute("svn propget svn:mergeinfo --xml", workingDirectory);
+            var processResult = this.commands.Execute("svn propget svn:mergeinfo --xml --depth files", workingDirectory);
             var properties = this.serializer.Deserialize<SvnProperties>(processResult.StandardOutput);
 
             if (properties.Target != null)
