@@ -11,6 +11,7 @@ namespace Dorderia.Merger.Tests
         [Theory]
         [InlineData("bogus")]
         [InlineData("spy", "only-one-url")]
+        [InlineData("bulk-merge", "a", "merge-config.json", "extra")]
         public void HelpIsPrintedForAnUnknownTaskOrAWrongArgumentCount(params string[] arguments)
         {
             using (var sandbox = new SvnSandbox())

@@ -21,8 +21,8 @@ namespace Dorderia.Merger.Code.Commands
         }
 
         /// <summary>
-        /// Returns false when the working directory is missing. The out values are still filled in,
-        /// and the facade has already been queried with that path.
+        /// Returns false when the working directory is missing, before the facade is queried with
+        /// that path; revisions is then null.
         /// </summary>
         public bool BuildParams(string projectName,
                                 out string workingDirectory,
@@ -36,6 +36,13 @@ namespace Dorderia.Merger.Code.Commands
 
             mergeUrl = FixRoot(mergeConfig.MergeUrl) + projectName;
             Console.WriteLine("Repository to merge from: " + mergeUrl);
+
+            if (!Directory.Exists(workingDirectory))
+            {
+                Console.WriteLine("Directory not exits: " + workingDirectory);
+                revisions = null;
+                return false;
+            }
 
             Console.WriteLine("Current branch: " + facade.GetInfo(workingDirectory).Url);
 
@@ -51,12 +58,6 @@ namespace Dorderia.Merger.Code.Commands
             // null.
             Console.WriteLine("Validation: '{0}'", string.Join(Environment.NewLine, mergeConfig.Validation));
 
-
-            if (!Directory.Exists(workingDirectory))
-            {
-                Console.WriteLine("Directory not exits: " + workingDirectory);
-                return false;
-            }
             return true;
         }
 

@@ -112,12 +112,12 @@ namespace Dorderia.Merger.Code.Repository
             var result = revisionsString.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries)
                 .SelectMany(GetRevisions).ToArray();
 
-            // Revisions listed in RevisionsToMerge are removed from the merged set, so they count
-            // as not yet merged and are offered again.
+            // Only revisions listed in RevisionsToMerge are kept in the merged set, the only ones
+            // offered; a listed revision already merged counts as merged.
             if (!String.IsNullOrEmpty(this.config.RevisionsToMerge))
             {
                 var toMerge = this.GetRestrictedRevisions();
-                result = result.Where(x => { return !toMerge.Contains(x); }).ToArray();
+                result = result.Where(x => { return toMerge.Contains(x); }).ToArray();
             }
 
             return result;
@@ -136,9 +136,9 @@ namespace Dorderia.Merger.Code.Repository
             if (!String.IsNullOrEmpty(this.config.RevisionsToMerge))
             {
                 var toMerge = this.GetRestrictedRevisions();
-                // Entries whose revision is named in RevisionsToMerge are excluded from the commit
+                // Only entries whose revision is named in RevisionsToMerge are kept in the commit
                 // list.
-                entries = entries.Where(x => { return !toMerge.Contains(x.Id); }).ToArray();
+                entries = entries.Where(x => { return toMerge.Contains(x.Id); }).ToArray();
             }
 
             return entries;

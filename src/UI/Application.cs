@@ -136,13 +136,12 @@ namespace Dorderia.Merger.Code.UI
         }
 
         /// <summary>
-        /// Usage: bulk-merge [a|A] [pathToConfig]. Up to four arguments pass the check, but a
-        /// fourth one is ignored.
+        /// Usage: bulk-merge [a|A] [pathToConfig].
         /// </summary>
         private bool DoBulkMerge(IList<string> arguments)
         {
             Console.WriteLine("Bulk Merge selected");
-            if (arguments.Count > 4) return false;
+            if (arguments.Count > 3) return false;
             var validation = false;
             if (arguments.Count > 1)
             {
