@@ -31,8 +31,10 @@ namespace Dorderia.Merger.Tests
 
                 var output = sandbox.Merger("", "merge", "Core", sandbox.Config, "a");
 
-                Assert.Equal(2, sandbox.TrunkMessagesAfter(6).Count);
-                Assert.Contains("Merged revision(s) 4 from", sandbox.TrunkMessagesAfter(6)[1]);
+                var messages = sandbox.TrunkMessagesAfter(6);
+                Assert.Equal(2, messages.Count);
+                Assert.Contains("Merged revision(s) 3 from", messages[0]);
+                Assert.Contains("Merged revision(s) 4 from", messages[1]);
                 Assert.EndsWith("Nothing to merge\n", output);
             }
         }
