@@ -112,14 +112,6 @@ namespace Dorderia.Merger.Code.Repository
             var result = revisionsString.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries)
                 .SelectMany(GetRevisions).ToArray();
 
-            // Only revisions listed in RevisionsToMerge are kept in the merged set, the only ones
-            // offered; a listed revision already merged counts as merged.
-            if (!String.IsNullOrEmpty(this.config.RevisionsToMerge))
-            {
-                var toMerge = this.GetRestrictedRevisions();
-                result = result.Where(x => { return toMerge.Contains(x); }).ToArray();
-            }
-
             return result;
         }
 
