@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Dorderia.Merger.Tests
@@ -44,6 +46,52 @@ namespace Dorderia.Merger.Tests
                 sandbox.Merger("m\nc\nx\n", "merge", "Core", sandbox.Config);
 
                 Assert.Equal(new[] { Message(3, "Core", "#101 core fix one") }, sandbox.TrunkMessagesAfter(6));
+            }
+        }
+
+        [Fact]
+        public void ValidationWritingMuchToStandardErrorDoesNotHang()
+        {
+            using (var sandbox = new SvnSandbox())
+            {
+                sandbox.WriteConfig("head -c 200000 /dev/zero >&2");
+
+                var merge = Task.Run(() => sandbox.Merger("", "merge", "Core", sandbox.Config, "A"));
+
+                Assert.True(merge.Wait(TimeSpan.FromMinutes(1)));
+                Assert.Equal(3, sandbox.TrunkMessagesAfter(6).Count);
+            }
+        }
+
+        [Fact]
+        public void CommitMessageFileMayLieInAFolderWithASpace()
+        {
+            using (var sandbox = new SvnSandbox())
+            {
+                var temp = Environment.GetEnvironmentVariable("TMPDIR");
+                Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(sandbox.Root, "t m p")).FullName);
+                try
+                {
+                    sandbox.Merger("m\nc\nx\n", "merge", "Core", sandbox.Config);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TMPDIR", temp);
+                }
+
+                Assert.Equal(new[] { Message(3, "Core", "#101 core fix one") }, sandbox.TrunkMessagesAfter(6));
+            }
+        }
+
+        [Fact]
+        public void ProjectNameWithATrailingSlashIsMerged()
+        {
+            using (var sandbox = new SvnSandbox())
+            {
+                var output = sandbox.Merger("", "merge", "Core/", sandbox.Config, "a");
+
+                Assert.Equal(3, sandbox.TrunkMessagesAfter(6).Count);
+                Assert.EndsWith("Nothing to merge\n", output);
             }
         }
 

@@ -18,10 +18,13 @@ namespace Dorderia.Merger.Code.Common
         {
             using (var process = CreateProcess(command, workingDirectory))
             {
+                // Standard error is read while standard output is, so a full stderr pipe can't block
+                // the child.
+                var standardError = process.StandardError.ReadToEndAsync();
                 var result = new ProcessResult()
                 {
                     StandardOutputLines = process.StandardOutput.BaseStream.ReadLines().ToArray(),
-                    StandardError = process.StandardError.ReadToEnd()
+                    StandardError = standardError.Result
                 };
                 // WaitForExit is called after the streams reach end-of-file, so ExitCode is
                 // available to Verify.

@@ -73,13 +73,13 @@ namespace Dorderia.Merger.Code.Repository
 
         /// <summary>
         /// Splits the last URL segment off as the folder, e.g. ".../branches/feature" becomes
-        /// ".../branches" and "feature".
+        /// ".../branches" and "feature"; a trailing slash is dropped.
         /// </summary>
         public IList<SvnLogEntry> Get(string url)
         {
             var uri = new Uri(url);
-            var folder = uri.Segments.Last();
-            return Get(url.Replace("/" + folder, ""), folder);
+            var folder = uri.Segments.Last().TrimEnd('/');
+            return Get(url.Remove(url.TrimEnd('/').LastIndexOf("/" + folder)), folder);
         }
 
         /// <summary>

@@ -216,7 +216,7 @@ namespace Dorderia.Merger.Code.Repository
                 // Line endings are normalised to "\n" before the message file goes to "svn ci -F";
                 // the temp file is always deleted afterwards.
                 File.WriteAllText(tempFileName, message.Replace(Environment.NewLine, "\n"));
-                var command = string.Format("svn ci -F {0}", tempFileName);
+                var command = string.Format("svn ci -F \"{0}\"", tempFileName);
 
                 this.commands.Execute(command, workingDirectory);
             }

@@ -86,10 +86,11 @@ namespace Dorderia.Merger.Code.UI
                     Helpers.Handle(
                         () =>
                             {
-                                // The validation result is ignored here, so the commit runs even
-                                // if validation returns false.
-                                this.merger.DoValidation(workingDirectory);
-                                this.merger.DoCommit(workingDirectory, mergeUrl, revisions);
+                                // The commit runs only when validation returns true.
+                                if (this.merger.DoValidation(workingDirectory))
+                                {
+                                    this.merger.DoCommit(workingDirectory, mergeUrl, revisions);
+                                }
                             });
                     break;
                 case "a":
@@ -110,7 +111,8 @@ namespace Dorderia.Merger.Code.UI
                             });
                     break;
                 case "x":
-                    // The only command that exits the loop without an error.
+                case null:
+                    // "x" or the end of the input exits the loop without an error.
                     return false;
                 default:
                     // An unknown command keeps the loop going and shows the help again.
