@@ -12,7 +12,7 @@ namespace Dorderia.Merger.Code.Common
     {
         public T Deserialize<T>(string source)
         {
-            var sr = new XmlSerializer(typeof(T));
+            var xmlSerializer = new XmlSerializer(typeof(T));
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(source)))
             {
                 using (var reader = new StreamReader(stream))
@@ -22,7 +22,7 @@ namespace Dorderia.Merger.Code.Common
                     var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
                     using (var xmlReader = XmlReader.Create(reader, settings))
                     {
-                        return (T)sr.Deserialize(xmlReader);
+                        return (T)xmlSerializer.Deserialize(xmlReader);
                     }
                 }
             }

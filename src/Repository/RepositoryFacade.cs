@@ -57,11 +57,11 @@ namespace Dorderia.Merger.Code.Repository
 
                     // Skips the ten-character "   Merged " prefix; e.g. "   Merged
                     // /branches/x:r12-14" splits into "/branches/x" and "r12-14".
-                    var revisions = line.Substring(10).Split(':');
-                    if (string.Equals(revisions[0], relativeUrl))
+                    var pathAndRevisions = line.Substring(10).Split(':');
+                    if (string.Equals(pathAndRevisions[0], relativeUrl))
                     {
                         // Substring(1) drops the leading "r", so "r12-14" yields "12-14".
-                        return revisions[1].Substring(1);
+                        return pathAndRevisions[1].Substring(1);
                     }
 
                     if (!String.IsNullOrEmpty(result))
@@ -69,7 +69,7 @@ namespace Dorderia.Merger.Code.Repository
                         result += ",";
                     }
 
-                    result += revisions[1].Substring(1);
+                    result += pathAndRevisions[1].Substring(1);
                 }
 
                 if (string.Equals(line, "Modified: svn:mergeinfo") || string.Equals(line, "Added: svn:mergeinfo"))
@@ -249,12 +249,12 @@ namespace Dorderia.Merger.Code.Repository
         public IList<string> GetChangedFiles(string url, string revision)
         {
             // Lists changed paths from the given revision to HEAD.
-            var sb = string.Format("-r{0}:HEAD", revision);
+            var revisionRange = string.Format("-r{0}:HEAD", revision);
 
-            var processResult = this.commands.Execute(string.Format("svn log \"{0}\" {1} -v --xml", url, sb), "");
-            var logPlanCollection = this.serializer.Deserialize<SvnLogEntities>(processResult.StandardOutput);
+            var processResult = this.commands.Execute(string.Format("svn log \"{0}\" {1} -v --xml", url, revisionRange), "");
+            var log = this.serializer.Deserialize<SvnLogEntities>(processResult.StandardOutput);
 
-            var paths = logPlanCollection.LogEntries.SelectMany(x => x.SvnPaths.Paths).ToArray();
+            var paths = log.LogEntries.SelectMany(x => x.SvnPaths.Paths).ToArray();
 
             var info = this.GetInfo(url, Environment.CurrentDirectory);
             // The number of segments in the URL relative to the repository root is stripped from
@@ -321,9 +321,9 @@ namespace Dorderia.Merger.Code.Repository
         private static IEnumerable<string> GetRevisions(string revisions)
         {
             var result = revisions.Split(new[] { ',' }).ToList();
-            foreach (var costilMaximus in result.ToArray())
+            foreach (var listedRevision in result.ToArray())
             {
-                var revision = costilMaximus;
+                var revision = listedRevision;
                 if (revision.Contains("*"))
                 {
                     result.Remove(revision);

@@ -25,26 +25,26 @@ namespace Dorderia.Merger.Code.Repository
         /// </summary>
         public IList<SvnLogEntry> Collect(string url)
         {
-            var sb = "--stop-on-copy";
+            var logOptions = "--stop-on-copy";
             if (!String.IsNullOrEmpty(this.config.MergeFrom))
             {
-                sb = "--use-merge-history -r" + this.config.MergeFrom + ":HEAD";
+                logOptions = "--use-merge-history -r" + this.config.MergeFrom + ":HEAD";
             }
 
-            var processResult = this.commands.Execute(string.Format("svn log \"{0}\" {1} --xml", url, sb), "");
-            var logPlanCollection = this.serializer.Deserialize<SvnLogEntities>(processResult.StandardOutput);
+            var processResult = this.commands.Execute(string.Format("svn log \"{0}\" {1} --xml", url, logOptions), "");
+            var log = this.serializer.Deserialize<SvnLogEntities>(processResult.StandardOutput);
 
             if (!String.IsNullOrEmpty(this.config.MergeFrom))
             {
                 var from = Int32.Parse(this.config.MergeFrom);
                 // Merge history can yield revisions below the start, so those are filtered out.
-                return logPlanCollection.LogEntries.Where(x => Int32.Parse(x.Id) >= from).ToArray();
+                return log.LogEntries.Where(x => Int32.Parse(x.Id) >= from).ToArray();
             }
 
             // Log entries come newest first; reversing and skipping the first gives oldest first
             // without the oldest entry, the branch copy.
-            return logPlanCollection.LogEntries.Any()
-                       ? logPlanCollection.LogEntries.AsEnumerable().Reverse().Skip(1).ToArray()
+            return log.LogEntries.Any()
+                       ? log.LogEntries.AsEnumerable().Reverse().Skip(1).ToArray()
                        : new SvnLogEntry[] {};
         }
     }

@@ -75,10 +75,10 @@ namespace Dorderia.Merger.Code.UI
             }
         }
 
-        private static string Prepare(string projectName, int max)
+        private static string Prepare(string text, int width)
         {
             // Values longer than the width are not cut, so the columns shift out of line.
-            return projectName.Length < max ? projectName.PadRight(max, ' ') : projectName;
+            return text.Length < width ? text.PadRight(width, ' ') : text;
         }
     }
 }
