@@ -103,7 +103,7 @@ namespace Dorderia.Merger.Code.Commands
         {
             Console.WriteLine("Starting switch '{0}'", projectName);
 
-            var localPath = System.IO.Path.Combine(this.config.SourcesFolder, projectName);
+            var localPath = Path.Combine(this.config.SourcesFolder, projectName);
             var switchTo = targetSourceUrl + projectName;
 
             // Info is read before cleanup and revert so the current URL is known before anything

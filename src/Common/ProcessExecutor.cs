@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using ServiceStack;
-using ServiceStack.Text;
 
 namespace Dorderia.Merger.Code.Common
 {

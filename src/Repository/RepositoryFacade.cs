@@ -109,10 +109,8 @@ namespace Dorderia.Merger.Code.Repository
             // Last() keeps only the text after the final colon, so the path part is dropped.
             var revisionsString = target.Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries).Last();
 
-            var result = revisionsString.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries)
+            return revisionsString.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries)
                 .SelectMany(GetRevisions).ToArray();
-
-            return result;
         }
 
         private string[] GetRestrictedRevisions()
@@ -130,7 +128,7 @@ namespace Dorderia.Merger.Code.Repository
                 var toMerge = this.GetRestrictedRevisions();
                 // Only entries whose revision is named in RevisionsToMerge are kept in the commit
                 // list.
-                entries = entries.Where(x => { return toMerge.Contains(x.Id); }).ToArray();
+                entries = entries.Where(x => toMerge.Contains(x.Id)).ToArray();
             }
 
             return entries;
